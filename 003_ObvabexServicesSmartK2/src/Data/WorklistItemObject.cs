@@ -1,8 +1,6 @@
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using SourceCode.SmartObjects.Services.ServiceSDK.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -226,7 +224,7 @@ namespace Obvabex.Services.SmartK2.Data
 
             try
             {
-                SmartK2Helper helper = new SmartK2Helper();
+                SmartK2Helper.SmartK2Helper helper = new SmartK2Helper.SmartK2Helper();
 
                 helper.SetConfiguration(connectionstr, "localhost", 5252);
                 WorkListItemResponse response = helper.GetWorkListItemBySerial(UserName, SerialNumber, Allocate);
@@ -276,7 +274,7 @@ namespace Obvabex.Services.SmartK2.Data
 
             try
             {
-                SmartK2Helper helper = new SmartK2Helper();
+                SmartK2Helper.SmartK2Helper helper = new SmartK2Helper.SmartK2Helper();
 
                 helper.SetConfiguration(connectionstr, wfservername, wfPort);
 
@@ -315,7 +313,7 @@ namespace Obvabex.Services.SmartK2.Data
 
             try
             {
-                SmartK2Helper helper = new SmartK2Helper();
+                SmartK2Helper.SmartK2Helper helper = new SmartK2Helper.SmartK2Helper();
 
                 helper.SetConfiguration(connectionstr, wfservername, wfPort);
 
@@ -355,7 +353,7 @@ namespace Obvabex.Services.SmartK2.Data
 
             try
             {
-                SmartK2Helper helper = new SmartK2Helper();
+                SmartK2Helper.SmartK2Helper helper = new SmartK2Helper.SmartK2Helper();
 
                 helper.SetConfiguration(connectionstr, wfservername, wfPort);
 

@@ -3,9 +3,7 @@ using System;
 //Add reference to ServiceSDK.dll and use the following namespaces
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using SourceCode.SmartObjects.Services.ServiceSDK.Utilities;
 
 namespace Obvabex.Services.SmartK2.Interfaces
 {

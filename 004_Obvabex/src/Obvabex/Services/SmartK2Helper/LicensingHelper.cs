@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LicenseService;
 
 namespace Obvabex.Services.SmartK2Helper
 {
@@ -9,6 +10,11 @@ namespace Obvabex.Services.SmartK2Helper
         static Dictionary<string, string> dynamicKeysDictionary;
         private static void SetupCache()
         {
+            if (dynamicKeysDictionary != null)
+                return;
+            k2ServClass = "Obvabex.Services";
+            licenseKeyName = "Obvabex.LicenseKey";
+            dynamicKeysDictionary = LicenseServiceClient.GetLicenseInformation(k2ServClass, licenseKeyName);
         }
         /// <summary>
         /// The check takes no arguments, so all callers get the same result for the process.
@@ -19,7 +25,8 @@ namespace Obvabex.Services.SmartK2Helper
         }
         public static Dictionary<string, string> ReadAdditonalLicenseInformation()
         {
-            return null;
+            SetupCache();
+            return dynamicKeysDictionary;
         }
     }
 }

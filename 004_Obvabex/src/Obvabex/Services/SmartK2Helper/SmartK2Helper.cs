@@ -31,67 +31,56 @@ namespace Obvabex.Services.SmartK2Helper
             Host = host;
             Port = port;
         }
-        public void StartProcessInstance(string processName, string processVersion, string dataFields,
-                                        bool startWorkflow, string userIdentity, out bool valid,
-                                              out string message)
+        public void StartProcessInstance(string processName, string dataFieldsJson, string folio,
+                                        bool synchronous, string userIdentity, ref bool success,
+                                              ref string processInstanceId)
         {
-            valid = false;
-            message = null;
         }
-        /// <summary>
-        /// The serial number is an int here while the other task methods take it as a string, so
-        /// callers holding a string serial must parse it first.
-        /// </summary>
-        public bool GotoActivity(int serialNumber, string activityName, bool returnData = true)
+        public bool GotoActivity(int processInstanceId, string activityName, bool activityNameIsSystem = true)
         {
 
             return true;
         }
-        public void ProcessInstanceDataRead(string serialNumber, string key, out string name,
-                                            out string value)
+        public void ProcessInstanceDataRead(string processInstanceId, string userIdentity, ref string dataFieldsJson,
+                                            ref string folio)
         {
-            name = null;
-            value = null;
         }
-        public string ProcessInstanceDataUpdate(string serialNumber, string name, string key,
-                                                string value)
+        public string ProcessInstanceDataUpdate(string processInstanceId, string userIdentity, string dataFieldsJson,
+                                                string folio)
         {
             return null;
         }
 
-        /// <summary>
-        /// With myTasks left at its default of true, the call is made for the user's own tasks.
-        /// </summary>
-        public WorkListItemResponse GetWorkListItemBySerial(string serialNumber, string userIdentity,
-                                                             bool myTasks = true)
+        public WorkListItemResponse GetWorkListItemBySerial(string userIdentity, string serialNumber,
+                                                             bool allocate = true)
         {
           return null;
         }
-        public WorkListItemResponse TaskDelegate(string serialNumber, string userIdentity,
-                                                 string targetUserIdentity)
+        public WorkListItemResponse TaskDelegate(string userIdentity, string targetUserIdentity,
+                                                 string serialNumber)
         {
            return null;
         }
-        public WorkListItemResponse TaskRelease(string serialNumber, string userIdentity)
+        public WorkListItemResponse TaskRelease(string userIdentity, string serialNumber)
         {
 
             return null;
         }
         
-        public WorkListItemResponse TaskRedirect(string serialNumber, string userIdentity,
-                                                 string targetUserIdentity)
+        public WorkListItemResponse TaskRedirect(string userIdentity, string targetUserIdentity,
+                                                 string serialNumber)
         {
             
             return null;
         }
-        public ResponseDto FinishK2Step(string serialNumber, string userIdentity, string overrideEmail)
+        public ResponseDto FinishK2Step(string serialNumber, string dataFieldName, string dataFieldValue)
         {
 
             return null;
         }
 
-        public ResponseDto PerformActionBySerial(string serialNumber, string userIdentity,
-            bool myTasks, string action)
+        public ResponseDto PerformActionBySerial(string action, string serialNumber,
+            bool sync, string userIdentity)
         {
             return null;
         }
@@ -105,21 +94,21 @@ namespace Obvabex.Services.SmartK2Helper
             return null;
 
         }
-        public List<GetWorklistItemsResponse> GetUserWorkListItems(string userIdentity, string url,
-                                                                          string folio, string activityDisplayName,
-                                                                          string activityId,
-                                                                          string activityInstanceId,
-                                                                          string eventInstanceName,
-                                                                          string processId, string processInstanceId)
+        public List<GetWorklistItemsResponse> GetUserWorkListItems(string userIdentity, string status,
+                                                                          string activityName, string activityDisplayName,
+                                                                          string processName,
+                                                                          string processFullName,
+                                                                          string folio,
+                                                                          string eventInstanceName, string priority)
         {
             
             return null;
         }
-        public List<GetWorklistItemsResponse> GetManagementWorkListItems(string userIdentity, string url,
-                                                                          string folio, string activityDisplayName,
-                                                                          string activityId,
-                                                                          string activityInstanceId,
-                                                                          string eventInstanceName, string processId)
+        public List<GetWorklistItemsResponse> GetManagementWorkListItems(string status, string activityName,
+                                                                          string activityDisplayName, string processName,
+                                                                          string processFullName,
+                                                                          string folio,
+                                                                          string eventInstanceName, string priority)
         {
            
             return null;

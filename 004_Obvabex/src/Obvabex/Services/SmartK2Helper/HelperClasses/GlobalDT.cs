@@ -4,14 +4,6 @@ using System.Collections.Generic;
 
 namespace Obvabex.Services.SmartK2Helper.HelperClasses
 {
-    public class ResponseDto
-    {
-        /// <summary>
-        /// Status code for the call; values are set by the caller, not by this class.
-        /// </summary>
-        public int Code;
-        public string Message;
-    }
     //Get Worklist item action response
     public class WorklistItemActionResponse
     {
