@@ -5,6 +5,7 @@ using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Controls.Web.Shared;
 using Panel = System.Web.UI.WebControls.Panel;
+using LicensingHelper = Obvabex.Services.SmartK2Helper.LicensingHelper;
 
 namespace ObvaBex.Controls.MultiFilesUpload;
 
@@ -128,9 +129,10 @@ public class BZmultifilesUploadControl : BaseControl {
     }
 
     /// <summary>
-    /// Left empty so only child controls and the element's attributes are written; the client
-    /// script builds the upload area.
+    /// Writes only the child controls inside the element; the client script builds the upload
+    /// area.
     /// </summary>
     protected override void RenderContents(HtmlTextWriter writer) {
+        RenderChildren(writer);
     }
 }

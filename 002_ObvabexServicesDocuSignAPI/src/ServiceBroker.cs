@@ -1,5 +1,4 @@
 using SourceCode.SmartObjects.Services.ServiceSDK;
-using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using System;
 using Obvabex.Services.DocuSignAPI.Data;

@@ -123,7 +123,6 @@ namespace Obvabex.Services.DocuSignAPI.Data
                 ServiceConfiguration["Integration Key"].ToString(), ServiceConfiguration["User ID"].ToString(),
                 ServiceConfiguration["URI of the Authentication Service Instance"].ToString(),
                 ServiceConfiguration["RSA Private Key File Path"].ToString(), ServiceConfiguration.Parent.Name);
-            // Colour values are passed exactly as stored; the property setters do not trim them.
             helper.CreateAccountBrnad(BrandName,ButtonBackgroundColor, ButtonTextColor, HeaderBackgroundColor, HeaderTextColor, out brandId, out status);
             BrandID = brandId;
             Status = status;
@@ -244,9 +243,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 header_text_color = value;
-                // Trim returns a new string that is thrown away here, so stored values keep their
-                // surrounding whitespace.
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { header_text_color = value.Trim(); }
             }
         }
 
@@ -260,7 +257,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 header_background_color = value;
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { header_background_color = value.Trim(); }
             }
         }
 
@@ -274,7 +271,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 button_text_color = value;
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { button_text_color = value.Trim(); }
             }
         }
 
@@ -288,7 +285,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 button_background_color = value;
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { button_background_color = value.Trim(); }
             }
         }
 
@@ -331,9 +328,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             get { return brand_name; }
             set
             {
-                // The trimmed result is discarded, so brand_name receives value unchanged, null
-                // included.
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { value = value.Trim(); }
                 brand_name = value;
             }
         }
@@ -345,7 +340,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         {
             get { return brand_id; }
             set {
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { value = value.Trim(); }
                 brand_id = value; }
         }
 
@@ -365,7 +360,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             get { return sender_name; }
             set
             {
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { value = value.Trim(); }
                 sender_name = value;
             }
         }
@@ -380,7 +375,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             get { return sender_email; }
             set
             {
-                if (!string.IsNullOrEmpty(value)) { value.Trim(); }
+                if (!string.IsNullOrEmpty(value)) { value = value.Trim(); }
                 sender_email = value;
             }
         }

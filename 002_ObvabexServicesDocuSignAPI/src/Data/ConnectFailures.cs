@@ -68,7 +68,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 accountId = value;
-                if (!string.IsNullOrEmpty(value)) value.Trim();
+                if (!string.IsNullOrEmpty(value)) accountId = value.Trim();
             }
         }
 
@@ -82,7 +82,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 envelopeId = value;
-                if (!string.IsNullOrEmpty(value)) value.Trim();
+                if (!string.IsNullOrEmpty(value)) envelopeId = value.Trim();
             }
         }
 
@@ -96,7 +96,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 subject = value;
-                if (!string.IsNullOrEmpty(value)) value.Trim();
+                if (!string.IsNullOrEmpty(value)) subject = value.Trim();
             }
         }
 
@@ -176,7 +176,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             }
             set
             {
-                if (!string.IsNullOrEmpty(value)) value.Trim();
+                if (!string.IsNullOrEmpty(value)) value = value.Trim();
                 error = value;
             }
         }
@@ -241,7 +241,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             set
             {
                 envelopeIds = value;
-                if (!string.IsNullOrEmpty(value)) value.Trim();
+                if (!string.IsNullOrEmpty(value)) envelopeIds = value.Trim();
             }
         }
 

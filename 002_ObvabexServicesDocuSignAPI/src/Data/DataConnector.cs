@@ -1,5 +1,5 @@
 using Obvabex.Services.DocuSignAPI.Interfaces;
-using Obvabex.Services.DocuSignAPIHelper;
+using LicensingHelper = Obvabex.Services.SmartK2Helper.LicensingHelper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using System;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using Obvabex.Services.DocuSignAPIHelper;
+using LicensingHelper = Obvabex.Services.SmartK2Helper.LicensingHelper;
 
 namespace Obvabex.Services.DocuSignAPI.Data
 {

@@ -91,7 +91,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         public List<RecipientObject> GetRecipientTabs()
         {
             List<RecipientObject> result = new List<RecipientObject>();
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             // The configuration keys must match the names registered for the service instance
             // exactly; the parent name identifies the service instance to the helper.
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
@@ -126,7 +126,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         {
             // This list is never filled or returned; the single JSON string is the whole result.
             List<RecipientObject> result = new List<RecipientObject>();
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -147,7 +147,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             // Filled by the helper through ref alongside the returned status, so the caller gets
             // both a status and a detail text.
             string result="";
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -168,7 +168,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("DeleteRecipientTabs", MethodType.Update, "Delete Recipient Tabs", "Remove tabs transffered as a comma(semicolon) separated string of tab names", new string[] { "EnvelopeID", "RecipientID", "StringOfTabNames" }, new string[] { "EnvelopeID", "RecipientID", "StringOfTabNames" }, new string[] { "Status" })]
         public RecipientObject DeleteRecipientTabs()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -186,7 +186,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("DeleteSingleTab", MethodType.Update, "DeleteSingleTab", "DeleteSingleTab", new string[] { "EnvelopeID", "RecipientID", "TabLabel" }, new string[] { "EnvelopeID", "RecipientID", "TabLabel" }, new string[] { "Status" })]
         public RecipientObject DeleteSingleTab()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),

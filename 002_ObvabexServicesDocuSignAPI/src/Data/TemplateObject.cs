@@ -71,7 +71,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("ApplyToDocument", MethodType.Create, "Apply To Document", "Apply Templeta to Document", new string[] { "EnvelopeID", "TemplateID", "DocumentID" }, new string[] { "EnvelopeID", "TemplateID", "DocumentID" }, new string[] { "Status" })]
         public TemplateObject ApplyToDocument()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -89,7 +89,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("DeleteTemplate", MethodType.Update, "Delete Template", "Delete Template", new string[] { "TemplateID" }, new string[] { "TemplateID" }, new string[] { "Status" })]
         public TemplateObject DeleteTemplate()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -108,7 +108,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("CopyTemplateWithNewDocument", MethodType.Create, "Copy Template With New Document", "CopyTemplateWithNewDocument", new string[] { "TemplateID","Document" }, new string[] {"TemplateID","Document" }, new string[] {"TemplateID"})]
         public TemplateObject CopyTemplateWithNewDocument()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
@@ -127,7 +127,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("Create", MethodType.Create, "Create", "Create new template from the input JSON", new string[] { "Json" }, new string[] { "Json" }, new string[] { "TemplateID" })]
         public TemplateObject Create()
         {
-            DocuSignAPIHelper helper = new DocuSignAPIHelper();
+            DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),
                     this.ServiceConfiguration["Integration Key"].ToString(), this.ServiceConfiguration["User ID"].ToString(),
