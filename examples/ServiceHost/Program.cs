@@ -103,11 +103,13 @@ namespace ServiceHost
             host.ApplySettings(args[1]);
             if (!host.DescribeSchema())
                 return Fail(host);
-            Console.WriteLine("Service: " + host.Broker.Service.Name);
-            foreach (ServiceObject so in host.Broker.Service.ServiceObjects)
-                Console.WriteLine("  " + so.MetaData.DisplayName + " (" + so.Name + "): " + string.Join(", ", so.Methods.Select(m => m.Name)));
             if (args.Length < 3)
+            {
+                Console.WriteLine("Service: " + host.Broker.Service.Name);
+                foreach (ServiceObject so in host.Broker.Service.ServiceObjects)
+                    Console.WriteLine("  " + so.MetaData.DisplayName + " (" + so.Name + "): " + string.Join(", ", so.Methods.Select(m => m.Name)));
                 return 0;
+            }
 
             Dictionary<string, string> values = args.Skip(3).Select(a => a.Split(new[] { '=' }, 2))
                 .ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : string.Empty);
