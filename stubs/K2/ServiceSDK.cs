@@ -72,6 +72,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK
                 if (string.IsNullOrEmpty(Convert.ToString(so.Properties[required].Value)))
                     throw new ArgumentException("Required property '" + required + "' has no value.");
 
+            // The .NET property behind each service object property, looked up once for the inputs and every row.
+            var members = so.Type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SelectMany(p => p.GetCustomAttributes(typeof(PropertyAttribute), false).Cast<PropertyAttribute>().Select(a => new { a.Name, Property = p }))
+                .ToDictionary(m => m.Name, m => m.Property);
             object target = Activator.CreateInstance(so.Type, true);
             var configProperty = so.Type.GetProperty("ServiceConfiguration");
             if (configProperty != null)
@@ -80,7 +84,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK
             {
                 var property = so.Properties[name];
                 if (property.Value != null)
-                    SetMember(target, name, property.Value);
+                    members[name].SetValue(target, ConvertValue(property.Value, members[name].PropertyType));
             }
 
             var info = so.Type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -105,27 +109,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK
             {
                 if (row == null)
                     continue;
-                var values = method.ReturnProperties.Select(name => GetMember(row, name) ?? DBNull.Value).ToArray();
+                var values = method.ReturnProperties.Select(name => members[name].GetValue(row) ?? DBNull.Value).ToArray();
                 table.Rows.Add(values);
             }
             return table;
-        }
-
-        private static PropertyInfo FindProperty(Type type, string name)
-        {
-            return type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(p =>
-                p.GetCustomAttributes(typeof(PropertyAttribute), false).Cast<PropertyAttribute>().Any(a => a.Name == name));
-        }
-
-        private static void SetMember(object target, string name, object value)
-        {
-            var property = FindProperty(target.GetType(), name);
-            property.SetValue(target, ConvertValue(value, property.PropertyType));
-        }
-
-        private static object GetMember(object target, string name)
-        {
-            return FindProperty(target.GetType(), name).GetValue(target);
         }
 
         private static object ConvertValue(object value, Type type)
