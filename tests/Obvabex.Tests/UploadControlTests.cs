@@ -154,7 +154,7 @@ namespace Obvabex.Tests
         [Fact]
         public void LicenceDialogShowsInformationAndRefusesKey()
         {
-            Assert.Equal(Tuple.Create(200, "{\"LicenseAvailable\":true,\"Information\":{}}"), Call("getLicensingInfo"));
+            Assert.Equal(Tuple.Create(200, "{\"LicenseAvailable\":false,\"Information\":{}}"), Call("getLicensingInfo"));
             Assert.Equal(Tuple.Create(200, "invalid"), Call("validateLicenseKey", "licenseKey=ABCD-1234"));
         }
 

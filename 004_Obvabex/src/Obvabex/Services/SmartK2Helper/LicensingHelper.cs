@@ -21,7 +21,8 @@ namespace Obvabex.Services.SmartK2Helper
         /// </summary>
         public static bool IsValidLicenseAvailable()
         {
-            return true;
+            SetupCache();
+            return dynamicKeysDictionary != null && dynamicKeysDictionary.Count > 0;
         }
         public static Dictionary<string, string> ReadAdditonalLicenseInformation()
         {
