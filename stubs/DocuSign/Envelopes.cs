@@ -294,12 +294,17 @@ namespace DocuSignStandIn
         private Resp GetTemplate(Req q)
         {
             var t = Template(q.Seg[1], 404);
+            var signers = (JArray)t.Signers.DeepClone();
+            if (!(q.Query["include"] ?? "").Split(',').Any(i => Eq(i.Trim(), "tabs")))
+            {
+                foreach (var signer in signers.OfType<JObject>()) signer.Remove("tabs");
+            }
             return Json(200, new JObject
             {
                 ["templateId"] = t.Id, ["name"] = t.Name, ["description"] = t.Description ?? "", ["emailSubject"] = t.Subject ?? "",
                 ["folderId"] = t.FolderId, ["folderName"] = FolderName(t.FolderId),
                 ["documents"] = new JArray(t.Docs.Select(d => new JObject { ["documentId"] = d.Id, ["name"] = d.Name, ["fileExtension"] = d.Ext })),
-                ["recipients"] = new JObject { ["signers"] = t.Signers.DeepClone() }
+                ["recipients"] = new JObject { ["signers"] = signers }
             });
         }
 

@@ -69,7 +69,7 @@ namespace DocuSignStandIn
         {
             var list = new JArray(GetPowerFormById(q.Seg[1]).Envelopes.Select(id => envelopes[id]).Select(e => new JObject
             {
-                ["envelopeId"] = e.Id, ["submittedDateTime"] = e.Completed,
+                ["envelopeId"] = e.Id,
                 ["recipients"] = new JArray(e.Signers.OfType<JObject>().Select(s => new JObject
                 {
                     ["recipientId"] = Str(s, "recipientId"), ["name"] = Str(s, "name") ?? "", ["email"] = Str(s, "email") ?? "", ["formData"] = FormData(s)

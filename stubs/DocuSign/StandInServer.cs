@@ -462,9 +462,12 @@ namespace DocuSignStandIn
                         }
                     }
                 }
-                results.Add(new JObject { ["envelopeId"] = id, ["status"] = error == null ? "Success" : "Error", ["message"] = error ?? "" });
+                results.Add(new JObject
+                {
+                    ["envelopeId"] = id, ["status"] = error == null ? "Success" : "Error", ["statusMessage"] = error ?? "", ["configId"] = "1", ["configUrl"] = listenerUrl ?? ""
+                });
             }
-            return Json(201, new JObject { ["results"] = results });
+            return Json(201, new JObject { ["retryQueue"] = results });
         }
 
         #endregion

@@ -296,8 +296,8 @@ namespace Obvabex.Services.DocuSignAPIHelper
                 throw new Exception("Provide at least one envelope ID in EnvelopeIDs.");
             }
             JObject answer = this.Call("PUT", "/connect/envelopes/retry_queue", new JObject { ["envelopeIds"] = new JArray(ids) });
-            return string.Join(Environment.NewLine, Arr(answer, "results").Select(r =>
-                Str(r, "envelopeId") + ": " + Str(r, "status") + (string.IsNullOrEmpty(Str(r, "message")) ? "" : " (" + Str(r, "message") + ")")));
+            return string.Join(Environment.NewLine, Arr(answer, "retryQueue").Select(r =>
+                Str(r, "envelopeId") + ": " + Str(r, "status") + (string.IsNullOrEmpty(Str(r, "statusMessage")) ? "" : " (" + Str(r, "statusMessage") + ")")));
         }
 
         #endregion
@@ -421,7 +421,7 @@ namespace Obvabex.Services.DocuSignAPIHelper
         }
 
         /// <summary>
-        /// {"envelopes":[{"powerFormId","powerFormName","envelopeId","submittedDateTime","recipients"}]} for every PowerForm.
+        /// {"envelopes":[{"powerFormId","powerFormName","envelopeId","recipients"}]} for every PowerForm.
         /// </summary>
         public string PowerFormGetJSONEnvelopes()
         {
@@ -603,7 +603,7 @@ namespace Obvabex.Services.DocuSignAPIHelper
                 throw new Exception("Document holds no file.");
             }
             name = string.IsNullOrEmpty(name) ? "Document.pdf" : name;
-            JObject source = this.Call("GET", "/templates/" + Id(templateId, "TemplateID"), null);
+            JObject source = this.Call("GET", "/templates/" + Id(templateId, "TemplateID") + "?include=tabs", null);
             JObject recipients = source["recipients"] as JObject ?? new JObject();
             foreach (JObject tab in recipients.Properties().Where(p => p.Value is JArray).SelectMany(p => p.Value).OfType<JObject>()
                                               .Select(r => r["tabs"] as JObject).Where(t => t != null)
@@ -772,6 +772,10 @@ namespace Obvabex.Services.DocuSignAPIHelper
             if (token != null)
             {
                 request.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
+            }
+            if (contentType == "application/json")
+            {
+                request.Accept = contentType;
             }
             HttpWebResponse response;
             try
