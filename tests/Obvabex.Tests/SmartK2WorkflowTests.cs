@@ -81,7 +81,8 @@ namespace Obvabex.Tests
             Assert.Equal("{\"Amount\":\"10\",\"Decision\":\"Approved\"}", read["ProcessVariablesJson"]);
             Assert.Equal("F2", read["Folio"]);
             Assert.Equal("Data field 'Colour' does not exist.", Run("WorkflowData.Update", "ProcessInstanceID=" + id, "ProcessVariablesJson={\"Colour\":\"red\"}").Single()["Result"]);
-            Assert.Equal("Process instance 99 was not found.", Run("WorkflowData.Read", "ProcessInstanceID=99").Single()["Folio"]);
+            DataRow missing = Run("WorkflowData.Read", "ProcessInstanceID=99").Single();
+            Assert.Equal(new object[] { "", "Process instance 99 was not found." }, new[] { missing["Folio"], missing["Result"] });
         }
 
         [Fact]
@@ -102,6 +103,7 @@ namespace Obvabex.Tests
             Assert.Equal(sn, Serial("admin", id));
             Assert.Empty(Run("UserWorklist.GetItems", "UserName=jane"));
             Assert.Equal("Worklist item '9_9' was not found.", Run("WorklistItem.Release", "UserName=admin", "SerialNumber=9_9").Single()["Result"]);
+            Assert.Equal("Worklist item '9_9' was not found.", Run("WorklistItem.Open", "UserName=admin", "SerialNumber=9_9").Single()["Result"]);
         }
 
         [Fact]
@@ -110,6 +112,7 @@ namespace Obvabex.Tests
             string id = Start("F1");
             string sn = Serial("jane", id);
             Assert.Equal(new[] { "Approve", "Reject" }, Run("WorklistItemAction.List", "UserName=jane", "SerialNumber=" + sn).Select(r => r["Action"]));
+            Assert.Equal("Worklist item '9_9' was not found.", Run("WorklistItemAction.List", "UserName=jane", "SerialNumber=9_9").Single()["Result"]);
             Assert.Equal("Action 'Pay' is not available on worklist item " + sn + ".",
                 Run("WorklistItemAction.Execute", "UserName=jane", "SerialNumber=" + sn, "Action=Pay", "ProcessSync=true").Single()["Result"]);
             Assert.Equal("Success", Run("WorklistItemAction.Execute", "UserName=jane", "SerialNumber=" + sn, "Action=Approve", "ProcessSync=true").Single()["Result"]);

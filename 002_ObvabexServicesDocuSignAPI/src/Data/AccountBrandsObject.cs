@@ -196,6 +196,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             // this name and the stream comes back null.
             var reader = new StreamReader(assembly.GetManifestResourceStream("Obvabex.Services.DocuSignAPI.Resources.DefaultEmailBrand.txt"));
             String strfirstPart = reader.ReadToEnd();
+            reader.Dispose();
             //REGEX for identifying submitter
             string submitterRegex = @"(<span class=""Submitter"">).*?(</span>)";
             //REGEX for identifying recipient
@@ -215,8 +216,8 @@ namespace Obvabex.Services.DocuSignAPI.Data
             {
                 // Every matching span is replaced, not only the first; a template with no such
                 // span is sent unchanged.
-                strfirstPart = regexRecipient.Replace(strfirstPart, recipientPart);
-                strfirstPart = regexSubmitter.Replace(strfirstPart, submitPart);
+                strfirstPart = regexRecipient.Replace(strfirstPart, m => recipientPart);
+                strfirstPart = regexSubmitter.Replace(strfirstPart, m => submitPart);
             }
             DocuSignAPIHelper helper = new DocuSignAPIHelper();
             helper.SetConfiguration(ServiceConfiguration["K2 Host Name"].ToString(),

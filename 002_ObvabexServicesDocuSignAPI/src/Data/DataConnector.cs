@@ -34,16 +34,16 @@ namespace Obvabex.Services.DocuSignAPI.Data
         }
 
         /// <summary>
-        /// These are static, so every DataConnector in the process shares them. The instance
-        /// configured most recently overwrites the values of the others.
+        /// Each DataConnector holds its own copy, so instances configured at the same time do not
+        /// overwrite each other's values.
         /// </summary>
-        static string docu_sign_url = String.Empty;
-        static string integration_key = String.Empty;
-        static string user_id = String.Empty;
-        static string aud = String.Empty;
-        static string k2HostName = String.Empty;
-        static string k2HostPort = String.Empty;
-        static string privateKeyFielPath = String.Empty;
+        string docu_sign_url = String.Empty;
+        string integration_key = String.Empty;
+        string user_id = String.Empty;
+        string aud = String.Empty;
+        string k2HostName = String.Empty;
+        string k2HostPort = String.Empty;
+        string privateKeyFielPath = String.Empty;
 
         public void GetConfiguration()
         {

@@ -56,7 +56,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         public string Status
         { get { return status; } set { status = value; } }
 
-        [Property("Json", SoType.Text, "Json", "Json")]
+        [Property("Json", SoType.Memo, "Json", "Json")]
         public string Json
         { get { return json; } set { json = value; } }
 

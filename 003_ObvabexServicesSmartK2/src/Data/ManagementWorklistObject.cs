@@ -209,8 +209,7 @@ namespace Obvabex.Services.SmartK2.Data
                 // ProcessInstanceId is 42.
                 if (!(Convert.ToInt32(ProcessInstanceID) > 0) || Convert.ToInt32(ProcessInstanceID) == Convert.ToInt32(workItem.ProcessInstanceId) ) { 
                 ManagementWorklistObject newitem = new ManagementWorklistObject();
-                // If ReturnCode is false, none of the fields are copied. The row is still added
-                // below, with null text and zero IDs.
+                // If ReturnCode is false, the helper's failure message is thrown to the caller.
                 if (workItem.responseDto.ReturnCode)
                 {
                         newitem.Status = Convert.ToString(workItem.Status);
@@ -231,8 +230,11 @@ namespace Obvabex.Services.SmartK2.Data
                         newitem.AllocatedUser = Convert.ToString(workItem.AllocatedUser);
                         newitem.ViewFlow = Convert.ToString(workItem.ViewFlow);
                     }
-                    // Runs whether or not ReturnCode was true, so the row count equals the number
-                    // of items that passed the process filter.
+                    else
+                    {
+                        throw new Exception(workItem.responseDto.Message);
+                    }
+                    // The row count equals the number of items that passed the process filter.
                     retval.Add(newitem);
                 }
             }

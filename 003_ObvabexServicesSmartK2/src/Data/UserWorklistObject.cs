@@ -213,7 +213,7 @@ namespace Obvabex.Services.SmartK2.Data
         new string[]
         {
             "Status", "ActivityName", "ActivityDisplayName", "ProcessName", "ProcessFullName", "Folio", "EventInstanceName", "Priority",  "AllocatedUser", "Data", "ID", "Link",
-            "SerialNumber", "ActivityID", "ActivityInstanceID" ,"ActivityInstanceDestinationID", "StartDate", "ProcessInstanceID", "ViewFlow"
+            "SerialNumber", "ActivityID", "ActivityInstanceID" ,"ActivityInstanceDestinationID", "StartDate", "ProcessInstanceID", "ViewFlow", "Result"
         })]
 
         public List<UserWorklistObject> GetItems()
@@ -242,7 +242,7 @@ namespace Obvabex.Services.SmartK2.Data
                 if (!(Convert.ToInt32(ProcessInstanceID) > 0) || Convert.ToInt32(ProcessInstanceID) == Convert.ToInt32(workItem.ProcessInstanceId) ) { 
                 UserWorklistObject newitem = new UserWorklistObject();
                 // If ReturnCode is false, no fields are copied. The row is still added below, with
-                // null text, zero IDs and a null Link.
+                // null text, zero IDs, a null Link and the failure message in Result.
                 if (workItem.responseDto.ReturnCode)
                 {
                         newitem.Status = Convert.ToString(workItem.Status);
@@ -261,12 +261,16 @@ namespace Obvabex.Services.SmartK2.Data
                         newitem.ActivityInstanceDestinationID = Convert.ToInt32(workItem.ActivityInstanceDestinationId);
                         newitem.ProcessInstanceID = Convert.ToInt32(workItem.ProcessInstanceId);
                         newitem.StartDate = Convert.ToString(workItem.StartDate);
-                        // Wraps Data in hyperlink markup. For example, Data "abc" gives
-                        // "<hyperlink><link>abc</link></hyperlink>". String concatenation treats
+                        // Wraps Data, XML-escaped, in hyperlink markup. For example, Data "a&b" gives
+                        // "<hyperlink><link>a&amp;b</link></hyperlink>". String concatenation treats
                         // null as empty, so the markup is always produced.
-                        newitem.Link = "<hyperlink><link>" + Convert.ToString(workItem.Data) + "</link></hyperlink>";
+                        newitem.Link = "<hyperlink><link>" + System.Security.SecurityElement.Escape(Convert.ToString(workItem.Data)) + "</link></hyperlink>";
                         newitem.SerialNumber = workItem.SerialNumber;
                         newitem.ViewFlow = workItem.ViewFlow;
+                    }
+                    else
+                    {
+                        newitem.Result = workItem.responseDto.Message;
                     }
                     // Runs whether or not ReturnCode was true, so the row count equals the number
                     // of items that passed the process filter.

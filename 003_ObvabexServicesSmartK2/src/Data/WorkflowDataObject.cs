@@ -79,7 +79,7 @@ namespace Obvabex.Services.SmartK2.Data
         public WorkflowDataObject() { }
 
         [Method("Read", MethodType.List, "Read", "Read", new String[] { "ProcessInstanceID" },
-              new String[] { "ProcessInstanceID" }, new String[] { "ProcessVariablesJson", "Folio" })]
+              new String[] { "ProcessInstanceID" }, new String[] { "ProcessVariablesJson", "Folio", "Result" })]
         public WorkflowDataObject  DataRead()
         {
             String connectionString = ConfigurationManager.ConnectionStrings["WorkflowServer"].ConnectionString;
@@ -89,15 +89,14 @@ namespace Obvabex.Services.SmartK2.Data
             try
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 s.ProcessInstanceDataRead(this.ProcessInstanceID, e2eUser, ref processVariablesJson, ref folio);
                 this.ProcessVariablesJson = processVariablesJson;
                 this.Folio = folio;
             }
             catch (Exception e)
             {
-                this.Folio = e.Message;
-                
+                this.Result = e.Message;
             }
             return this;
         }
@@ -111,7 +110,7 @@ namespace Obvabex.Services.SmartK2.Data
             try
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 this.Result = s.ProcessInstanceDataUpdate(this.ProcessInstanceID,e2eUser, this.ProcessVariablesJson,this.Folio);
             }
             catch (Exception e)

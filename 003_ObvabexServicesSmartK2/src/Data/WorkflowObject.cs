@@ -132,7 +132,7 @@ namespace Obvabex.Services.SmartK2.Data
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
 
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 s.StartProcessInstance(this.ProcessFullName, this.ProcessVariablesJson, this.Folio, this.Synchronous, e2eUser, ref success, ref processInstanceId);
                 this.ProcessInstanceID = processInstanceId;
                 this.Success = success;
@@ -179,7 +179,7 @@ namespace Obvabex.Services.SmartK2.Data
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
 
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 s.StartProcessInstance(this.ProcessFullName, this.ProcessVariablesJson, this.Folio, this.Synchronous, e2eUser, ref success, ref processInstanceId);
                 this.ProcessInstanceID = processInstanceId;
                 this.Success = success;

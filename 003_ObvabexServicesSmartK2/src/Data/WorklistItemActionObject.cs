@@ -131,7 +131,7 @@ namespace Obvabex.Services.SmartK2.Data
             try
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
-                s.SetConfiguration(connectionString, "localhost",5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 ResponseDto responseDto = s.PerformActionBySerial(this.Action, this.SerialNumber,this.ProcessSync,this.UserName);
                 if (responseDto.ReturnCode)
                 {
@@ -150,7 +150,7 @@ namespace Obvabex.Services.SmartK2.Data
         }
 
         [Method("List", MethodType.Read, "List", "Get all the worklist item actions", new String[] { "UserName", "SerialNumber" },
-              new String[] { "UserName", "SerialNumber" }, new String[] { "Action" })]
+              new String[] { "UserName", "SerialNumber" }, new String[] { "Action", "Result" })]
         public List<WorklistItemActionObject> GetAllWorkListItemActionsBySerial()
         {
             String connectionString = ConfigurationManager.ConnectionStrings["WorkflowServer"].ConnectionString;
@@ -158,7 +158,7 @@ namespace Obvabex.Services.SmartK2.Data
             try
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 WorklistItemActionResponse worklistItemActionResponse = s.OpenWorklistItemRetrieveActionsBySerial(this.SerialNumber, this.UserName);
                
                 if (worklistItemActionResponse.responseDto.ReturnCode)
@@ -170,10 +170,17 @@ namespace Obvabex.Services.SmartK2.Data
                         ret.Add(worklistItemActionObject);
                     }
                 }
+                else
+                {
+                    this.Result = worklistItemActionResponse.responseDto.Message;
+                    ret.Add(this);
+                }
 
             }
-            catch
+            catch (Exception e)
             {
+                this.Result = e.Message;
+                ret.Add(this);
             }
             return ret;
         }
@@ -185,7 +192,7 @@ namespace Obvabex.Services.SmartK2.Data
             try
             {
                 SmartK2Helper.SmartK2Helper s = new SmartK2Helper.SmartK2Helper();
-                s.SetConfiguration(connectionString, "localhost", 5252);
+                s.SetConfiguration(connectionString, _serviceConfig["WorkflowServer Name"].ToString(), uint.Parse(_serviceConfig["WorkflowServer Port"].ToString()));
                 ResponseDto responseDto = s.FinishK2Step(this.SerialNumber, this.VariableName, this.VariableValue);
                 if (responseDto.ReturnCode)
                 {

@@ -216,7 +216,7 @@ namespace Obvabex.Services.SmartK2.Data
         /// <param name="Allocate"></param>
         /// <returns></returns>
         ///(OK) Obtener información de la siguiente actividad. 
-        [Method("Open", MethodType.Read, "Open", "Open work list item by Serial", new[] { "UserName", "SerialNumber" }, new[] { "UserName", "SerialNumber" }, new[] { "Status", "ActivityName", "ActivityDisplayName", "ProcessFullName", "Folio", "EventInstanceName", "Priority", "AllocatedUser", "Data", "ID", "SerialNumber", "ActivityID", "ActivityInstanceID", "ActivityInstanceDestinationID" ,  "StartDate",  "ProcessInstanceID", "ViewFlow" })]
+        [Method("Open", MethodType.Read, "Open", "Open work list item by Serial", new[] { "UserName", "SerialNumber" }, new[] { "UserName", "SerialNumber" }, new[] { "Status", "ActivityName", "ActivityDisplayName", "ProcessFullName", "Folio", "EventInstanceName", "Priority", "AllocatedUser", "Data", "ID", "SerialNumber", "ActivityID", "ActivityInstanceID", "ActivityInstanceDestinationID" ,  "StartDate",  "ProcessInstanceID", "ViewFlow", "Result" })]
         public WorklistItemObject Open([Parameter("Allocate", SoType.YesNo, "Allocate", "Allocate", false)]
         bool Allocate = true)
         {
@@ -226,7 +226,7 @@ namespace Obvabex.Services.SmartK2.Data
             {
                 SmartK2Helper.SmartK2Helper helper = new SmartK2Helper.SmartK2Helper();
 
-                helper.SetConfiguration(connectionstr, "localhost", 5252);
+                helper.SetConfiguration(connectionstr, ServiceConfiguration["WorkflowServer Name"].ToString(), uint.Parse(ServiceConfiguration["WorkflowServer Port"].ToString()));
                 WorkListItemResponse response = helper.GetWorkListItemBySerial(UserName, SerialNumber, Allocate);
 
                 if (response.responseDto.ReturnCode == true)
@@ -247,6 +247,10 @@ namespace Obvabex.Services.SmartK2.Data
                     ProcessInstanceID = Convert.ToInt32(response.ProcessInstanceId);
                     StartDate = Convert.ToString(response.StartDate);
                     ViewFlow = Convert.ToString(response.ViewFlow);
+                }
+                else
+                {
+                    Result = response.responseDto.Message;
                 }
             }
             catch (Exception ex)
