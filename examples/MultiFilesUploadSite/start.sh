@@ -16,8 +16,8 @@ stop
 [ "${1:-}" = stop ] && exit 0
 
 mkdir -p "$run" "$site/bin"
-dotnet build "$site/../../001_ObvaBexControlsMultiFilesUpload/ObvaBex.Controls.MultiFilesUpload.csproj" -nologo -v q
-cp "$site"/../../001_ObvaBexControlsMultiFilesUpload/bin/Debug/net48/*.dll "$site/bin/"
+dotnet build "$site/../../ObvaBex.Controls.MultiFilesUpload/ObvaBex.Controls.MultiFilesUpload.csproj" -nologo -v q
+cp "$site"/../../ObvaBex.Controls.MultiFilesUpload/bin/Debug/net48/*.dll "$site/bin/"
 
 export K2_STANDIN_HOME=${K2_STANDIN_HOME:-$site}
 setsid fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 < /dev/null &
