@@ -35,7 +35,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         private string brand_name = "";
         private string status = "";
         private string sender_name = "";
-        private string sender_email = "";
+        private string contact_name = "";
         private string button_background_color = "";
         private string button_text_color = "";
         private string header_background_color = "";
@@ -123,7 +123,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
                 ServiceConfiguration["Integration Key"].ToString(), ServiceConfiguration["User ID"].ToString(),
                 ServiceConfiguration["URI of the Authentication Service Instance"].ToString(),
                 ServiceConfiguration["RSA Private Key File Path"].ToString(), ServiceConfiguration.Parent.Name);
-            helper.CreateAccountBrnad(BrandName,ButtonBackgroundColor, ButtonTextColor, HeaderBackgroundColor, HeaderTextColor, out brandId, out status);
+            helper.CreateAccountBrand(BrandName,ButtonBackgroundColor, ButtonTextColor, HeaderBackgroundColor, HeaderTextColor, out brandId, out status);
             BrandID = brandId;
             Status = status;
             return this;
@@ -186,7 +186,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         ///</summary>
         ///<param name="brand_id">A brand Id</param>
         ///<param name="sender_name">A sender name</param>
-        ///<param name="sender_email">A sender email</param>
+        ///<param name="contact_name">A contact name</param>
         ///<param name="status">Status</param>
         [Method("Update Email Resource Sender", MethodType.Execute, "Update Email Resource Sender", "Update Email Resource Sender", new string[] { "BrandID", "SenderName", "ContactName" }, new string[] { "BrandID", "SenderName", "ContactName" }, new string[] { "Status"})]
         public AccountBrandsObject UpdateEmailResourceSender()
@@ -195,7 +195,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
             // The template is an embedded resource; renaming the file or its namespace changes
             // this name and the stream comes back null.
             var reader = new StreamReader(assembly.GetManifestResourceStream("Obvabex.Services.DocuSignAPI.Resources.DefaultEmailBrand.txt"));
-            String strfirstPart = reader.ReadToEnd();
+            String emailContent = reader.ReadToEnd();
             reader.Dispose();
             //REGEX for identifying submitter
             string submitterRegex = @"(<span class=""Submitter"">).*?(</span>)";
@@ -212,12 +212,12 @@ namespace Obvabex.Services.DocuSignAPI.Data
             string submitPart = "<span class=\"Submitter\">" + System.Net.WebUtility.HtmlEncode(SenderName) + "</span>";
             string recipientPart = "<span class=\"Recipient\">" + System.Net.WebUtility.HtmlEncode(ContactName) + "</span>";
             // An empty template is sent as it is, with no substitution.
-            if (strfirstPart.Length > 0)
+            if (emailContent.Length > 0)
             {
                 // Every matching span is replaced, not only the first; a template with no such
                 // span is sent unchanged.
-                strfirstPart = regexRecipient.Replace(strfirstPart, m => recipientPart);
-                strfirstPart = regexSubmitter.Replace(strfirstPart, m => submitPart);
+                emailContent = regexRecipient.Replace(emailContent, m => recipientPart);
+                emailContent = regexSubmitter.Replace(emailContent, m => submitPart);
             }
             DocuSignAPIHelper helper = new DocuSignAPIHelper();
             helper.SetConfiguration(ServiceConfiguration["K2 Host Name"].ToString(),
@@ -226,7 +226,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
                 ServiceConfiguration["URI of the Authentication Service Instance"].ToString(),
                 ServiceConfiguration["RSA Private Key File Path"].ToString(), ServiceConfiguration.Parent.Name);
             // Status is whatever string the helper returns.
-            Status = helper.UpdateEmailResourceSender(BrandID,strfirstPart);
+            Status = helper.UpdateEmailResourceSender(BrandID,emailContent);
             return this;
         }
 
@@ -367,17 +367,16 @@ namespace Obvabex.Services.DocuSignAPI.Data
         }
 
         /// <summary>
-        /// ContactName is stored in sender_email and fills the Recipient span, not the Submitter
-        /// span.
+        /// ContactName fills the Recipient span, not the Submitter span.
         /// </summary>
         [Property("ContactName", SoType.Text, "ContactName", "ContactName")]
         public string ContactName
         {
-            get { return sender_email; }
+            get { return contact_name; }
             set
             {
                 if (!string.IsNullOrEmpty(value)) { value = value.Trim(); }
-                sender_email = value;
+                contact_name = value;
             }
         }
         #endregion

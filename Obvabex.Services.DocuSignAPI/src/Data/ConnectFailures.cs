@@ -310,9 +310,9 @@ namespace Obvabex.Services.DocuSignAPI.Data
                                        this.ServiceConfiguration ["RSA Private Key File Path"].ToString(), ServiceConfiguration.Parent.Name);
             // Each dictionary must hold all eleven keys read below. If any key is missing, a
             // KeyNotFoundException is thrown and the whole list fails, not just that row.
-            List<Dictionary<string, string>> docuSignUsers = docuSignAPIHelperObject.GetConnectFailures();
+            List<Dictionary<string, string>> connectFailures = docuSignAPIHelperObject.GetConnectFailures();
 
-            foreach (Dictionary<string, string> dicFailure in docuSignUsers)
+            foreach (Dictionary<string, string> dicFailure in connectFailures)
             {
                 // Convert.ToDateTime and Convert.ToInt32 turn a null value into DateTime.MinValue
                 // or 0, and throw on text that cannot be parsed. Dates are parsed with the current

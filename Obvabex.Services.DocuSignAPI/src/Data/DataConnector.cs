@@ -43,7 +43,7 @@ namespace Obvabex.Services.DocuSignAPI.Data
         string aud = String.Empty;
         string k2HostName = String.Empty;
         string k2HostPort = String.Empty;
-        string privateKeyFielPath = String.Empty;
+        string privateKeyFilePath = String.Empty;
 
         public void GetConfiguration()
         {
@@ -61,13 +61,13 @@ namespace Obvabex.Services.DocuSignAPI.Data
             aud = this.serviceBroker.Service.ServiceConfiguration["URI of the Authentication Service Instance"].ToString();
             k2HostName = this.serviceBroker.Service.ServiceConfiguration["K2 Host Name"].ToString();
             k2HostPort = this.serviceBroker.Service.ServiceConfiguration["K2 Host Port"].ToString();
-            privateKeyFielPath = this.serviceBroker.Service.ServiceConfiguration["RSA Private Key File Path"].ToString();
+            privateKeyFilePath = this.serviceBroker.Service.ServiceConfiguration["RSA Private Key File Path"].ToString();
             
             // The check supplies urlResult and recyclebinFolderId, so it has to run before the two
             // writes below. If it throws, "Base Url" and "RecycleBin Folder ID" keep their earlier
             // values.
             Obvabex.Services.DocuSignAPIHelper.DocuSignAPIHelper.CheckInstanceConfiguration(k2HostName, k2HostPort, docu_sign_url, 
-                                                         integration_key, user_id, aud, privateKeyFielPath, this.serviceBroker.Service.Name, 
+                                                         integration_key, user_id, aud, privateKeyFilePath, this.serviceBroker.Service.Name, 
                                                          ref urlResult, ref recyclebinFolderId);
 
             this.serviceBroker.Service.ServiceConfiguration["Base Url"] = urlResult;

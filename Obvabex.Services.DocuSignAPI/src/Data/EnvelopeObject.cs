@@ -158,9 +158,6 @@ namespace Obvabex.Services.DocuSignAPI.Data
                 };
 
                 list.Add(info);
-
-                // Only drops the local reference; the object stays alive through the list.
-                info = null;
             }
 
             return list;

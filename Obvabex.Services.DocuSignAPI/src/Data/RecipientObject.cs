@@ -108,11 +108,10 @@ namespace Obvabex.Services.DocuSignAPI.Data
             {
                 // A fresh object per row, because the platform reads each list element as a
                 // separate result row.
-                RecipientObject o = new RecipientObject();
-                o.TabID = entry.Key;
-                o.TabLabel = entry.Value;
-                result.Add(o);
-                o = null;
+                RecipientObject tab = new RecipientObject();
+                tab.TabID = entry.Key;
+                tab.TabLabel = entry.Value;
+                result.Add(tab);
             }
             return result;
         }
@@ -124,8 +123,6 @@ namespace Obvabex.Services.DocuSignAPI.Data
         [Method("GetRecipientTabsJSON", MethodType.Read, "GetRecipientTabsJSON", "GetRecipientTabsJSON", new string[] { "EnvelopeID", "RecipientID" }, new string[] { "EnvelopeID", "RecipientID" }, new string[] { "JSONTabs" })]
         public RecipientObject GetRecipientTabsJSON()
         {
-            // This list is never filled or returned; the single JSON string is the whole result.
-            List<RecipientObject> result = new List<RecipientObject>();
             DocuSignAPIHelper.DocuSignAPIHelper helper = new DocuSignAPIHelper.DocuSignAPIHelper();
             helper.SetConfiguration(this.ServiceConfiguration["K2 Host Name"].ToString(),
                     this.ServiceConfiguration["K2 Host Port"].ToString(), this.ServiceConfiguration["Base Url"].ToString(),

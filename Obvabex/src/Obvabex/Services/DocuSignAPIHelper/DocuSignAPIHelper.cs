@@ -185,10 +185,10 @@ namespace Obvabex.Services.DocuSignAPIHelper
 
         public void CreateBrand(string brandName, out string brandId, out string status)
         {
-            this.CreateAccountBrnad(brandName, null, null, null, null, out brandId, out status);
+            this.CreateAccountBrand(brandName, null, null, null, null, out brandId, out status);
         }
 
-        public void CreateAccountBrnad(string brandName, string buttonBackgroundColor, string buttonTextColor, string headerBackgroundColor,
+        public void CreateAccountBrand(string brandName, string buttonBackgroundColor, string buttonTextColor, string headerBackgroundColor,
                                        string headerTextColor, out string brandId, out string status)
         {
             string id = "";
