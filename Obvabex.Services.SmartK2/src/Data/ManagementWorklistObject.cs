@@ -193,7 +193,7 @@ namespace Obvabex.Services.SmartK2.Data
             string _workflowServer = this.ServiceConfiguration["WorkflowServer Name"].ToString();
             // This parses the port as unsigned, unlike the int.Parse in DataConnector. Text such
             // as "-1" passes there but throws an OverflowException here.
-            uint _workflowPort = uint.Parse(this.ServiceConfiguration["WorkflowServer Port"].ToString()); ;
+            uint _workflowPort = uint.Parse(this.ServiceConfiguration["WorkflowServer Port"].ToString());
             List<ManagementWorklistObject> retval = new List<ManagementWorklistObject>();
 
             Helper K2Helper = new Helper();
@@ -207,28 +207,28 @@ namespace Obvabex.Services.SmartK2.Data
                 // A ProcessInstanceID of 0 or below means no filter, so every item is kept.
                 // Otherwise only matching items are kept. For example, 42 keeps only items whose
                 // ProcessInstanceId is 42.
-                if (!(Convert.ToInt32(ProcessInstanceID) > 0) || Convert.ToInt32(ProcessInstanceID) == Convert.ToInt32(workItem.ProcessInstanceId) ) { 
+                if (!(ProcessInstanceID > 0) || ProcessInstanceID == workItem.ProcessInstanceId ) { 
                 ManagementWorklistObject newitem = new ManagementWorklistObject();
                 // If ReturnCode is false, the helper's failure message is thrown to the caller.
                 if (workItem.responseDto.ReturnCode)
                 {
-                        newitem.Status = Convert.ToString(workItem.Status);
-                        newitem.ActivityName = Convert.ToString(workItem.ActivityName);
-                        newitem.ActivityDisplayName = Convert.ToString(workItem.ActivityDisplayName); 
-                        newitem.ProcessName = Convert.ToString(workItem.ProcessName);
-                        newitem.ProcessFullName = Convert.ToString(workItem.ProcessFullName);
-                        newitem.Folio = Convert.ToString(workItem.Folio);
-                        newitem.EventInstanceName = Convert.ToString(workItem.EventInstanceName);
-                        newitem.Priority = Convert.ToString(workItem.Priority);
-                        newitem.ID= Convert.ToInt32(workItem.Id);
-                        newitem.ActivityID  = Convert.ToInt32(workItem.ActivityId);
-                        newitem.SerialNumber = Convert.ToString(workItem.SerialNumber);
-                        newitem.ActivityInstanceID = Convert.ToInt32(workItem.ActivityInstanceId);
-                        newitem.ActivityInstanceDestinationID= Convert.ToInt32(workItem.ActivityInstanceDestinationId);
-                        newitem.StartDate = Convert.ToString(workItem.StartDate);
-                        newitem.ProcessInstanceID = Convert.ToInt32(workItem.ProcessInstanceId);
-                        newitem.AllocatedUser = Convert.ToString(workItem.AllocatedUser);
-                        newitem.ViewFlow = Convert.ToString(workItem.ViewFlow);
+                        newitem.Status = workItem.Status;
+                        newitem.ActivityName = workItem.ActivityName;
+                        newitem.ActivityDisplayName = workItem.ActivityDisplayName; 
+                        newitem.ProcessName = workItem.ProcessName;
+                        newitem.ProcessFullName = workItem.ProcessFullName;
+                        newitem.Folio = workItem.Folio;
+                        newitem.EventInstanceName = workItem.EventInstanceName;
+                        newitem.Priority = workItem.Priority;
+                        newitem.ID= workItem.Id;
+                        newitem.ActivityID  = workItem.ActivityId;
+                        newitem.SerialNumber = workItem.SerialNumber;
+                        newitem.ActivityInstanceID = workItem.ActivityInstanceId;
+                        newitem.ActivityInstanceDestinationID= workItem.ActivityInstanceDestinationId;
+                        newitem.StartDate = workItem.StartDate;
+                        newitem.ProcessInstanceID = workItem.ProcessInstanceId;
+                        newitem.AllocatedUser = workItem.AllocatedUser;
+                        newitem.ViewFlow = workItem.ViewFlow;
                     }
                     else
                     {

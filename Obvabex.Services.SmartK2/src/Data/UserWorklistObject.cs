@@ -225,7 +225,7 @@ namespace Obvabex.Services.SmartK2.Data
             string _workflowServer = this.ServiceConfiguration["WorkflowServer Name"].ToString();
             // This parses the port as unsigned, unlike the int.Parse in DataConnector. Text such
             // as "-1" passes there but throws an OverflowException here.
-            uint _workflowPort = uint.Parse(this.ServiceConfiguration["WorkflowServer Port"].ToString()); ;
+            uint _workflowPort = uint.Parse(this.ServiceConfiguration["WorkflowServer Port"].ToString());
             List<UserWorklistObject> retval = new List<UserWorklistObject>();
 
             Helper K2Helper = new Helper();
@@ -239,32 +239,32 @@ namespace Obvabex.Services.SmartK2.Data
                 // A ProcessInstanceID of 0 or below means no filter. Otherwise only items from
                 // that process instance are kept. For example, 42 keeps only items whose
                 // ProcessInstanceId is 42.
-                if (!(Convert.ToInt32(ProcessInstanceID) > 0) || Convert.ToInt32(ProcessInstanceID) == Convert.ToInt32(workItem.ProcessInstanceId) ) { 
+                if (!(ProcessInstanceID > 0) || ProcessInstanceID == workItem.ProcessInstanceId ) { 
                 UserWorklistObject newitem = new UserWorklistObject();
                 // If ReturnCode is false, no fields are copied. The row is still added below, with
                 // null text, zero IDs, a null Link and the failure message in Result.
                 if (workItem.responseDto.ReturnCode)
                 {
-                        newitem.Status = Convert.ToString(workItem.Status);
-                        newitem.ActivityName = Convert.ToString(workItem.ActivityName);
-                        newitem.ActivityDisplayName = Convert.ToString(workItem.ActivityDisplayName);
-                        newitem.ProcessName = Convert.ToString(workItem.ProcessName);
-                        newitem.ProcessFullName = Convert.ToString(workItem.ProcessFullName);
-                        newitem.Folio = Convert.ToString(workItem.Folio);
-                        newitem.EventInstanceName = Convert.ToString(workItem.EventInstanceName);
-                        newitem.Priority = Convert.ToString(workItem.Priority);
-                        newitem.AllocatedUser = Convert.ToString(workItem.AllocatedUser);
-                        newitem.Data = Convert.ToString(workItem.Data);
-                        newitem.ID = Convert.ToInt32(workItem.Id);
-                        newitem.ActivityID = Convert.ToInt32(workItem.ActivityId);
-                        newitem.ActivityInstanceID = Convert.ToInt32(workItem.ActivityInstanceId);
-                        newitem.ActivityInstanceDestinationID = Convert.ToInt32(workItem.ActivityInstanceDestinationId);
-                        newitem.ProcessInstanceID = Convert.ToInt32(workItem.ProcessInstanceId);
-                        newitem.StartDate = Convert.ToString(workItem.StartDate);
+                        newitem.Status = workItem.Status;
+                        newitem.ActivityName = workItem.ActivityName;
+                        newitem.ActivityDisplayName = workItem.ActivityDisplayName;
+                        newitem.ProcessName = workItem.ProcessName;
+                        newitem.ProcessFullName = workItem.ProcessFullName;
+                        newitem.Folio = workItem.Folio;
+                        newitem.EventInstanceName = workItem.EventInstanceName;
+                        newitem.Priority = workItem.Priority;
+                        newitem.AllocatedUser = workItem.AllocatedUser;
+                        newitem.Data = workItem.Data;
+                        newitem.ID = workItem.Id;
+                        newitem.ActivityID = workItem.ActivityId;
+                        newitem.ActivityInstanceID = workItem.ActivityInstanceId;
+                        newitem.ActivityInstanceDestinationID = workItem.ActivityInstanceDestinationId;
+                        newitem.ProcessInstanceID = workItem.ProcessInstanceId;
+                        newitem.StartDate = workItem.StartDate;
                         // Wraps Data, XML-escaped, in hyperlink markup. For example, Data "a&b" gives
                         // "<hyperlink><link>a&amp;b</link></hyperlink>". String concatenation treats
                         // null as empty, so the markup is always produced.
-                        newitem.Link = "<hyperlink><link>" + System.Security.SecurityElement.Escape(Convert.ToString(workItem.Data)) + "</link></hyperlink>";
+                        newitem.Link = "<hyperlink><link>" + System.Security.SecurityElement.Escape(workItem.Data) + "</link></hyperlink>";
                         newitem.SerialNumber = workItem.SerialNumber;
                         newitem.ViewFlow = workItem.ViewFlow;
                     }

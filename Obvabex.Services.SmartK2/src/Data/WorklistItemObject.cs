@@ -215,7 +215,7 @@ namespace Obvabex.Services.SmartK2.Data
         /// <param name="SerialNumber"></param>
         /// <param name="Allocate"></param>
         /// <returns></returns>
-        ///(OK) Obtener información de la siguiente actividad. 
+        /// Obtener información de la siguiente actividad.
         [Method("Open", MethodType.Read, "Open", "Open work list item by Serial", new[] { "UserName", "SerialNumber" }, new[] { "UserName", "SerialNumber" }, new[] { "Status", "ActivityName", "ActivityDisplayName", "ProcessFullName", "Folio", "EventInstanceName", "Priority", "AllocatedUser", "Data", "ID", "SerialNumber", "ActivityID", "ActivityInstanceID", "ActivityInstanceDestinationID" ,  "StartDate",  "ProcessInstanceID", "ViewFlow", "Result" })]
         public WorklistItemObject Open([Parameter("Allocate", SoType.YesNo, "Allocate", "Allocate", false)]
         bool Allocate = true)
@@ -231,22 +231,22 @@ namespace Obvabex.Services.SmartK2.Data
 
                 if (response.responseDto.ReturnCode == true)
                 {
-                    Status = Convert.ToString (response.Status);
-                    ActivityName = Convert.ToString(response.ActivityName);
-                    ActivityDisplayName = Convert.ToString(response.ActivityDisplayName);
-                    ProcessFullName = Convert.ToString(response.ProcessFullName);
-                    Folio = Convert.ToString(response.Folio);
-                    EventInstanceName = Convert.ToString(response.EventInstanceName);
-                    Priority = Convert.ToString(response.Priority);
-                    AllocatedUser = Convert.ToString(response.AllocatedUser);
-                    Data = Convert.ToString(response.Data);
-                    ID = Convert.ToInt32(response.Id);
-                    ActivityID = Convert.ToInt32(response.ActivityId);
-                    ActivityInstanceID = Convert.ToInt32(response.ActivityInstanceId);
-                    ActivityInstanceDestinationID = Convert.ToInt32(response.ActivityInstanceDestinationId);
-                    ProcessInstanceID = Convert.ToInt32(response.ProcessInstanceId);
-                    StartDate = Convert.ToString(response.StartDate);
-                    ViewFlow = Convert.ToString(response.ViewFlow);
+                    Status = response.Status;
+                    ActivityName = response.ActivityName;
+                    ActivityDisplayName = response.ActivityDisplayName;
+                    ProcessFullName = response.ProcessFullName;
+                    Folio = response.Folio;
+                    EventInstanceName = response.EventInstanceName;
+                    Priority = response.Priority;
+                    AllocatedUser = response.AllocatedUser;
+                    Data = response.Data;
+                    ID = response.Id;
+                    ActivityID = response.ActivityId;
+                    ActivityInstanceID = response.ActivityInstanceId;
+                    ActivityInstanceDestinationID = response.ActivityInstanceDestinationId;
+                    ProcessInstanceID = response.ProcessInstanceId;
+                    StartDate = response.StartDate;
+                    ViewFlow = response.ViewFlow;
                 }
                 else
                 {
@@ -268,7 +268,7 @@ namespace Obvabex.Services.SmartK2.Data
         /// <param name="ToUserName"></param>
         /// <param name="SerialNumber"></param>
         /// <returns></returns>
-        /// (OK) Direccionar tarea a un usuario específico
+        /// Direccionar tarea a un usuario específico
         [Method("Delegate", MethodType.Read, "Delegate", "Delegate Task", new[] { "UserName", "ToUserName", "SerialNumber" }, new[] { "UserName", "ToUserName", "SerialNumber" }, new[] { "Result" })]
         public WorklistItemObject Delegate()
         {
