@@ -17,7 +17,7 @@ namespace ObvaBex.Controls.MultiFilesUpload;
 [ClientCss("ObvaBex.Controls.MultiFilesUpload.Styles.BZmultifilesUploadControlStyle.css")]
 public class BZmultifilesUploadControl : BaseControl {
     public BZmultifilesUploadControl() : base("div") {
-        DesignFormattingPaths.Add("stlyecss", "ObvaBex.Controls.MultiFilesUpload.Styles.BZmultifilesUploadControlStyle.css");
+        DesignFormattingPaths.Add("stylecss", "ObvaBex.Controls.MultiFilesUpload.Styles.BZmultifilesUploadControlStyle.css");
     }
 
     public string? AssociationMethod {
@@ -59,7 +59,7 @@ public class BZmultifilesUploadControl : BaseControl {
     /// This property reads and writes the "DataSourceType" attribute, not one named after the
     /// property.
     /// </summary>
-    public String? IsVisible {
+    public string? IsVisible {
         get => Attributes["DataSourceType"];
         set => Attributes["DataSourceType"] = value;
     }

@@ -174,22 +174,22 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             };
 
         // Div as a child of div container
-        PanelInternal internalDiv1 =
+        PanelInternal secondPageInternalDiv =
             new() {
                 ControlID = "BZmultifilesUploadConfig_secondPageInternal",
                 CssClass = "wrapper"
             };
 
         // Panel
-        Panel panelContainer1 = new() { Behavior = Panel.Behaviors.Scroll };
-        secondPage.Controls.Add(panelContainer1);
+        Panel secondPagePanelContainer = new() { Behavior = Panel.Behaviors.Scroll };
+        secondPage.Controls.Add(secondPagePanelContainer);
 
         // Panel content
-        GenericTemplateImplementation panelContent1 = new();
-        panelContent1.InstantiateControls.Add(internalDiv1);
+        GenericTemplateImplementation secondPagePanelContent = new();
+        secondPagePanelContent.InstantiateControls.Add(secondPageInternalDiv);
 
         // dataContent stuff
-        panelContainer1.Content = panelContent1;
+        secondPagePanelContainer.Content = secondPagePanelContent;
 
         // Form Fields inside Div
         FormField ffSmartObject = new() { ID = "BZmultifilesUploadConfig_ffSmartObject", Text = "SmartObject" };
@@ -200,7 +200,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
         soLookupBox.Attributes.Add("readonly", "readonly");
         ffSmartObject.Controls.Add(soLookupBox);
 
-        internalDiv1.Controls.Add(ffSmartObject);
+        secondPageInternalDiv.Controls.Add(ffSmartObject);
 
         // Form Fields inside Div
         FormField ffAssociationMethod =
@@ -211,12 +211,12 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListAssociationMethod", CssClass = "icon-control" };
         ffAssociationMethod.Controls.Add(ddListAssociationMethod);
 
-        internalDiv1.Controls.Add(ffAssociationMethod);
+        secondPageInternalDiv.Controls.Add(ffAssociationMethod);
 
         // ff Properties Mapping
         FormField ffPropertyMapping =
             new() { ID = "BZmultifilesUploadConfig_ffPropertyMapping", Text = "Properties Mapping" };
-        internalDiv1.Controls.Add(ffPropertyMapping);
+        secondPageInternalDiv.Controls.Add(ffPropertyMapping);
 
         FormField ffKeyPropertyName =
             new() { ID = "BZmultifilesUploadConfig_ffKeyPropertyName", Text = "Key Property" };
@@ -224,7 +224,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListKeyPropertyName", CssClass = "icon-control" };
         ffKeyPropertyName.Controls.Add(ddListKeyPropertyName);
 
-        internalDiv1.Controls.Add(ffKeyPropertyName);
+        secondPageInternalDiv.Controls.Add(ffKeyPropertyName);
 
         // ff File Name Property
         FormField ffFileNamePropertyName =
@@ -233,7 +233,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListFileNamePropertyName", CssClass = "icon-control" };
         ffFileNamePropertyName.Controls.Add(ddListFileNamePropertyName);
 
-        internalDiv1.Controls.Add(ffFileNamePropertyName);
+        secondPageInternalDiv.Controls.Add(ffFileNamePropertyName);
 
         FormField ffFileSizePropertyName =
             new() { ID = "BZmultifilesUploadConfig_ffFileSizePropertyName", Text = "File Size" };
@@ -241,7 +241,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListFileSizePropertyName", CssClass = "icon-control" };
         ffFileSizePropertyName.Controls.Add(ddListFileSizePropertyName);
 
-        internalDiv1.Controls.Add(ffFileSizePropertyName);
+        secondPageInternalDiv.Controls.Add(ffFileSizePropertyName);
 
         FormField ffFileContentPropertyName =
             new() { ID = "BZmultifilesUploadConfig_ffFileContentPropertyName", Text = "File Content" };
@@ -249,7 +249,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListFileContentPropertyName", CssClass = "icon-control" };
         ffFileContentPropertyName.Controls.Add(ddListFileContentPropertyName);
 
-        internalDiv1.Controls.Add(ffFileContentPropertyName);
+        secondPageInternalDiv.Controls.Add(ffFileContentPropertyName);
 
         // ff Group Key Property
         FormField ffGroupKeyPropertyName =
@@ -258,7 +258,7 @@ internal class BZmultifilesUploadConfig : PropertyConfigurationBase {
             new() { ControlID = "BZmultifilesUploadConfig_ddListGroupKeyPropertyName", CssClass = "icon-control" };
         ffGroupKeyPropertyName.Controls.Add(ddListGroupKeyPropertyName);
 
-        internalDiv1.Controls.Add(ffGroupKeyPropertyName);
+        secondPageInternalDiv.Controls.Add(ffGroupKeyPropertyName);
 
         // Render the inner page content
         secondPage.RenderControl(writer);
